@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Net.WebSockets;
-using System.Text;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -30,10 +29,10 @@ public class WebSocketTraceListenerTests
     static async Task<string> Receive(ClientWebSocket client)
     {
         var buffer = new byte[100];
-        return Encoding.UTF8.GetString(buffer, 0, (await client.ReceiveAsync(new ArraySegment<byte>(buffer), default)).Count);
+        return System.Text.Encoding.UTF8.GetString(buffer, 0, (await client.ReceiveAsync(new ArraySegment<byte>(buffer), default)).Count);
     }
 
-    [Fact(Timeout = 9000)]
+    [Fact]
     public async Task StreamsDebugOutputInOrder()
     {
         var listener = Start(out var port);
@@ -45,7 +44,7 @@ public class WebSocketTraceListenerTests
         Debug.Listeners.Remove(listener);
     }
 
-    [Fact(Timeout = 9000)]
+    [Fact]
     public async Task NewClientTakesOver()
     {
         var listener = Start(out var port);

@@ -1,4 +1,4 @@
-// Stand-in for the Alchemy WebSockets server: only what WebSocketTraceListener calls.
+// Stand-in for the Alchemy WebSockets server.
 using System;
 using System.IO;
 using System.Net;
@@ -40,9 +40,8 @@ namespace Alchemy
             {
                 var stream = (await listener.AcceptTcpClientAsync()).GetStream();
                 Accept();
-                var reader = new StreamReader(stream);
                 string line, accept = null;
-                while ((line = reader.ReadLine()) != "")
+                for (var reader = new StreamReader(stream); (line = reader.ReadLine()) != "";)
                     if (line.ToLower().StartsWith("sec-websocket-key:"))
                         accept = Convert.ToBase64String(SHA1.Create().ComputeHash(Encoding.ASCII.GetBytes(line.Substring(18).Trim() + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
                 var context = new UserContext { Socket = WebSocketProtocol.CreateFromStream(stream, true, null, TimeSpan.Zero) };
