@@ -18,7 +18,7 @@ namespace Html5DebugConsole
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             listener = new WebSocketTraceListener();
-            listener.Initialize(IPAddress.Parse("192.168.0.101"), 81);
+            listener.Initialize(IPAddress.Parse(System.Configuration.ConfigurationManager.AppSettings["ListenAddress"]), 81);
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
