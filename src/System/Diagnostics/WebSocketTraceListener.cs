@@ -35,15 +35,13 @@ namespace System.Diagnostics
 
         public override void Write(string message)
         {
-            if(connection != null)
-                connection.Send(message);
+            connection?.Send(message);
         }
 
 
         public override void WriteLine(string message)
         {
-            if (connection != null)
-                connection.Send(message);            
+            connection?.Send(message);
         }
 
         private void OnConnect(UserContext context)
