@@ -5,6 +5,6 @@ namespace Html5DebugConsole {
     /// <summary>
     /// App
     /// </summary>
-    public partial class App : System.Windows.Application {
+    public partial class App : Application {
     }
 }
